@@ -211,6 +211,7 @@ namespace Autodesk.iLogic.Plugin
             get { return externalRuleDirs; }
             set
             {
+                value = value == null ? null : new System.Collections.Generic.List<string>(value);
                 externalRuleDirs.Clear();
                 if (value != null)
                 {
@@ -236,6 +237,7 @@ namespace Autodesk.iLogic.Plugin
             get { return externalRuleFilenames; }
             set
             {
+                value = value == null ? null : new System.Collections.Generic.List<string>(value);
                 externalRuleFilenames.Clear();
                 if (value == null) return;
                 foreach (string filename in value)

@@ -97,13 +97,15 @@ namespace Autodesk.iLogic.Plugin.Tests
             settings.ExternalRuleDirsChanged += (sender, e) => changes++;
             settings.ExternalRuleDirs = new[] { "a", "b" };
             settings.ExternalRuleDirs = new[] { "c" };
+            settings.ExternalRuleDirs = settings.ExternalRuleDirs;
             Assert.Equal(new[] { "c" }, settings.ExternalRuleDirs);
-            Assert.Equal(2, changes);
+            Assert.Equal(3, changes);
             settings.ExternalRuleDirs = null;
             Assert.Empty(settings.ExternalRuleDirs);
-            Assert.Equal(3, changes);
+            Assert.Equal(4, changes);
             settings.ExternalRuleFilenames = new[] { "a", "b" };
             settings.ExternalRuleFilenames = new[] { "c" };
+            settings.ExternalRuleFilenames = settings.ExternalRuleFilenames;
             Assert.Equal(new[] { "c" }, settings.ExternalRuleFilenames);
             settings.ExternalRuleFilenames = null;
             Assert.Empty(settings.ExternalRuleFilenames);
